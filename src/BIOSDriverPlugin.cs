@@ -12,7 +12,6 @@ using Torritix.TrustedDevice.Common.Exceptions;
 using Torritix.TrustedDevice.Common.Interfaces;
 using Torritix.TrustedDevice.TorritixBVInterface;
 using Torritix.TrustedDevice.TorritixBVInterface.Interfaces;
-using Torritix.TrustedDevice.Resources;
 
 namespace Torritix.TrustedDevice.Agent.Plugin.BIOSDriver
 {

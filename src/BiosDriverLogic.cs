@@ -9,12 +9,10 @@ using Torritix.Client.Framework.Common;
 using Torritix.TrustedDevice.Agent.Plugin.BIOSDriver.Interfaces;
 using Torritix.TrustedDevice.Common;
 using Torritix.TrustedDevice.Common.DataObjects;
-using Torritix.TrustedDevice.Common.Events;
 using Torritix.TrustedDevice.Common.Exceptions;
 using Torritix.TrustedDevice.Common.Interfaces;
 using Torritix.TrustedDevice.TorritixBVInterface;
 using Torritix.TrustedDevice.TorritixBVInterface.Interfaces;
-using Torritix.TrustedDevice.Resources;
 
 namespace Torritix.TrustedDevice.Agent.Plugin.BIOSDriver
 {
@@ -192,7 +190,7 @@ namespace Torritix.TrustedDevice.Agent.Plugin.BIOSDriver
                 {
                     // Keeps the Win32 error code from the driver; other failures are wrapped with
                     // code 0 below.
-                    throw new DriverErrorException(exc.ErrorCode, "Failed to obtain BIOS measurement", exc);
+                    throw new DriverErrorException(exc.NativeErrorCode, "Failed to obtain BIOS measurement", exc);
                 }
                 catch (Exception exc)
                 {
