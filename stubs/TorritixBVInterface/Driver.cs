@@ -107,7 +107,7 @@ namespace Torritix.TrustedDevice.TorritixBVInterface
         private void Read(ulong address, byte[] buffer, int offset, int count)
         {
             var position = (long)address - ((1L << 32) - _flash.Length);
-            if (address > uint.MaxValue || position < 0 || position + count > _flash.Length)
+            if (position < 0 || position + count > _flash.Length)
             {
                 throw new Win32Exception(87);
             }
