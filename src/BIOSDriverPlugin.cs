@@ -55,13 +55,13 @@ namespace Torritix.TrustedDevice.Agent.Plugin.BIOSDriver
         {
             // PluginVersion in the info is this assembly's file version, while the PluginVersion
             // constant is reported as the API version.
-            string agentVersion = FileVersionInfo.GetVersionInfo(Assembly.GetExecutingAssembly().Location).FileVersion;
+            string fileVersion = FileVersionInfo.GetVersionInfo(Assembly.GetExecutingAssembly().Location).FileVersion;
 
             PluginInfo = new AgentPluginInfo
             {
                 PluginName = PluginName,
                 PluginGuid = PluginGuid,
-                PluginVersion = agentVersion,
+                PluginVersion = fileVersion,
                 PluginApiVersion = PluginVersion,
                 PluginDescription = Resources.PluginDescriptionBIOSDriver,
                 PluginState = Resources.ManagerStateActive,
